@@ -15,14 +15,14 @@ public class Properties {
     /// A missing file leaves the current settings as they are rather than clearing them.
     /// </summary>
     public static void Load() {
-        if (!File.Exists(Assets.Scripts.Entities.SaveData.PropertiesFile)) {
+        if (!File.Exists(SaveData.PropertiesFile)) {
             return;
         }
 
         PropertyPlatforms.Clear();
         PropertiesPlatform currentPropertiesPlatform = null;
 
-        foreach (String line in File.ReadAllLines(Assets.Scripts.Entities.SaveData.PropertiesFile)) {
+        foreach (String line in File.ReadAllLines(SaveData.PropertiesFile)) {
             // A header names the platform as the text between the first '[' and the first ']'.
             if (line.StartsWith("[") && line.Contains("]")) {
                 int endIndex = line.IndexOf(']');
@@ -62,7 +62,7 @@ public class Properties {
             }
         }
 
-        File.WriteAllLines(Assets.Scripts.Entities.SaveData.PropertiesFile, lines);
+        File.WriteAllLines(SaveData.PropertiesFile, lines);
     }
 
     public static String Get(String key, String defaultValue = "", TargetPlatformContainer targetPlatform = null) {

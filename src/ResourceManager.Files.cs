@@ -124,7 +124,7 @@ public class ResourceManager : Singleton<ResourceManager>
     public void GenerateErrorBitmap()
     {
         MemoryStream ms = new MemoryStream(errorFont.bytes);
-        var charset = BigGustave.PngOpener.Open(ms, null);
+        var charset = BigGustave.Png.Open(ms);
 
         // 64 characters of 8x8 pixels, one bit per pixel: 4096 bits, written as 512 bytes.
         BitArray bits = new BitArray(64 * 8 * 8);

@@ -1,5 +1,4 @@
 using Assets.Scripts.Containers;
-using ImGuiNET.SampleProgram.XNA;
 using System;
 using System.IO;
 using System.Text.RegularExpressions;
@@ -117,8 +116,8 @@ public static class SaveData
     {
         get
         {
-            // Always ends with a backslash; paths built from it rely on that trailing separator.
-            return Path.GetDirectoryName(ProjectFile) + "\\";
+            // Always ends with a separator; paths built from it rely on that trailing separator.
+            return Functions.FixPath(Path.GetDirectoryName(ProjectFile) + "\\");
         }
     }
 

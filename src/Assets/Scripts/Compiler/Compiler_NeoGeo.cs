@@ -5,7 +5,6 @@ using Assets.Scripts.Export.GameBlock;
 using Assets.Scripts.Export.GameImage;
 using Assets.Scripts.Export.GameMap;
 using Assets.Scripts.Export.GamePanel;
-using Assets.Scripts.Import.ScorpionImage.Psd;
 using Assets.Scripts.StringHelpers;
 using Assets.Scripts.XML.MameNeoGeo;
 using Scorpion;

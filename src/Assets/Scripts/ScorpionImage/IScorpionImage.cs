@@ -1,0 +1,6 @@
+namespace Assets.Scripts.ScorpionImage
+{
+    public interface IScorpionImage
+    {
+    }
+}

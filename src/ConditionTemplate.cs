@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class ConditionTemplate : MonoBehaviour
+{
+    public int ConditionIndex;
+}

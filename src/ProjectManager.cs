@@ -1,0 +1,61 @@
+using System.IO;
+using Assets.Scripts.Compiler;
+using Assets.Scripts.Containers;
+using Assets.Scripts.Entities.Project;
+
+public static class ProjectManager
+{
+    public enum ExportOption
+    {
+        CompileOnly
+    }
+
+    /// <summary>
+    /// Opens a project file: its properties, the project itself and what it loads. A failure is
+    /// shown to the user.
+    /// </summary>
+    public static bool Open(string file)
+    {
+        try
+        {
+            if (string.IsNullOrEmpty(file) || !File.Exists(file))
+            {
+                throw new SimpleException($"Project file not found: {file}");
+            }
+            file = Path.GetFullPath(file);
+            ProjectBase project = ProjectBase.Load(file);
+
+            SaveData.ProjectFile = file;
+            Manager manager = Manager.Instance;
+            manager.ProjectBase = project;
+            Properties.Load();
+            if (Properties.Repair(project.TargetPlatformContainer))
+            {
+                Properties.Save();
+            }
+
+            manager.FontDictionary.Clear();
+            project.Data.Fonts.ForEach(font => manager.FontDictionary[font.ID] = font);
+            manager.NumberFontDictionary.Clear();
+            project.Data.NumberFonts.ForEach(font => manager.NumberFontDictionary[font.ID] = font);
+
+            TargetPlatformContainer root = project.TargetPlatformContainer;
+            while (root.Parent != null)
+            {
+                root = root.Parent;
+            }
+            Manager.Compiler = Functions.ToEnum<Compilers>(root.ID);
+            return true;
+        }
+        catch (SimpleException e)
+        {
+            Manager.ShowError("Could not open the project", e);
+            return false;
+        }
+    }
+
+    public static void GenerateCUE(string path)
+    {
+        throw new System.NotImplementedException("issue 7: Neo Geo output");
+    }
+}

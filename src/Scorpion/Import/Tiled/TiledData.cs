@@ -1,0 +1,6 @@
+namespace Scorpion.Import.Tiled
+{
+    public class TiledData
+    {
+    }
+}

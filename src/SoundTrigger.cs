@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class SoundTrigger : MonoBehaviour
+{
+    public string NoteName;
+    public int Period;
+}
