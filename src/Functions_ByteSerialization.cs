@@ -1,4 +1,3 @@
-using System;
 using System.Collections;
 using System.Collections.Generic;
 using Assets.Scripts.VM;
@@ -25,14 +24,25 @@ public static class Functions_ByteSerialization
         AddWord(bytes, value);
     }
 
+    /// <summary>
+    /// A long inside dialogue text, where a 0 byte would end the string: five bytes of seven bits
+    /// each, most significant first, each with bit 7 set.
+    /// </summary>
     public static void AddStringEncodedLong(List<byte> bytes, int value)
     {
-        throw new NotImplementedException("issue 4: script compiler");
+        for (int shift = 28; shift >= 0; shift -= 7)
+        {
+            bytes.Add((byte)(0x80 | ((value >> shift) & 0x7F)));
+        }
     }
 
+    /// <summary>
+    /// The compare op's code, branching displacement bytes from its start when its condition
+    /// holds, or when it fails for branchIfFalse.
+    /// </summary>
     public static void AddCompareOp(List<byte> bytes, CompareOp compareOp, int displacement, bool branchIfFalse)
     {
-        throw new NotImplementedException("issue 4: script compiler");
+        compareOp.Serialize(bytes, displacement, branchIfFalse);
     }
 
     /// <summary>

@@ -138,16 +138,27 @@ namespace M68K_CSharp
         public static List<byte> LS(Directions direction, Sizes size, int count, DataRegisters register) =>
             Words(0xE008 | ((count & 7) << 9) | ((int)direction << 8) | Size(size) | (int)register);
 
-        /// <summary>ASL or ASR #count,Dn, count 1 to 8</summary>
-        public static List<byte> AS(Directions direction, Sizes size, int count, DataRegisters register) =>
-            Words(0xE000 | ((count & 7) << 9) | ((int)direction << 8) | Size(size) | (int)register);
+        /// <summary>CLR.s Dn</summary>
+        public static List<byte> CLR(Sizes size, DataRegisters register) => Words(0x4200 | Size(size) | (int)register);
+
+        /// <summary>LEA d16(As),Ad</summary>
+        public static List<byte> LEA(AddressRegisters source, int displacement, AddressRegisters destination) =>
+            Words(0x41E8 | ((int)destination << 9) | (int)source, displacement);
+
+        /// <summary>ADDA.L Ds,Ad</summary>
+        public static List<byte> ADDA(DataRegisters source, AddressRegisters destination) =>
+            Words(0xD1C0 | ((int)destination << 9) | (int)source);
+
+        /// <summary>MULU.W #value,Dd</summary>
+        public static List<byte> MULU(int value, DataRegisters destination) =>
+            Words(0xC0FC | ((int)destination << 9), value);
 
         /// <summary>SWAP Dn: exchanges the register's halves.</summary>
         public static List<byte> SWAP(DataRegisters register) => Words(0x4840 | (int)register);
 
         /// <summary>JMP (An), or JMP d16(An) for a non-zero displacement</summary>
         public static List<byte> JMP(AddressRegisters register, int displacement = 0) =>
-            displacement == 0 ? Words(0x4E80 | (ModeAnIndirect << 3) | (int)register) : Words(0x4E80 | (ModeDisplacement << 3) | (int)register, displacement);
+            displacement == 0 ? Words(0x4EC0 | (ModeAnIndirect << 3) | (int)register) : Words(0x4EC0 | (ModeDisplacement << 3) | (int)register, displacement);
 
         /// <summary>JMP (xxx).L</summary>
         public static List<byte> JMP(int address) => Words(0x4EF9, address >> 16, address);

@@ -15,6 +15,11 @@ namespace Assets.Scripts.Compiler
     public class IfStackEntry
     {
         public VM_Command_If LastIf;
+        /// <summary>The command that opened the block: if, while, for or foreach.</summary>
+        public string Type;
+        public VM_Command_Divert ElseDivert;
+        public VM_Command_Foreach Foreach;
+        public int Start;
     }
 
     /// <summary>
@@ -29,6 +34,8 @@ namespace Assets.Scripts.Compiler
         public int VM_Offset;
         public List<IfStackEntry> VM_IfStack = new List<IfStackEntry>();
         public DebugDatabase DebugInfo = new DebugDatabase();
+        internal Dictionary<string, VM_Variable> Variables = new Dictionary<string, VM_Variable>();
+        internal Dictionary<string, int> Labels = new Dictionary<string, int>();
         public bool DebugMode;
 
         public Compiler_Base(bool debugMode)

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
-using System.Runtime.Serialization.Json;
+using System.Text.Json;
+using Assets.Scripts.Entities.Project;
 
 namespace Assets.Scripts.Containers
 {
@@ -18,26 +19,13 @@ namespace Assets.Scripts.Containers
 
         SaveDataValues data;
 
-        static readonly DataContractJsonSerializer serializer = new DataContractJsonSerializer(typeof(SaveDataValues),
-            new DataContractJsonSerializerSettings { UseSimpleDictionaryFormat = true });
-
         public SaveDataValues Data
         {
             get
             {
                 if (data == null)
                 {
-                    if (File.Exists(FilePath))
-                    {
-                        using (var stream = File.OpenRead(FilePath))
-                        {
-                            data = (SaveDataValues)serializer.ReadObject(stream);
-                        }
-                    }
-                    else
-                    {
-                        data = new SaveDataValues();
-                    }
+                    data = File.Exists(FilePath) ? JsonSerializer.Deserialize<SaveDataValues>(File.ReadAllText(FilePath), ProjectBase.JsonOptions) : new SaveDataValues();
                 }
                 return data;
             }
@@ -50,10 +38,7 @@ namespace Assets.Scripts.Containers
             {
                 if (value)
                 {
-                    using (var stream = File.Create(FilePath))
-                    {
-                        serializer.WriteObject(stream, Data);
-                    }
+                    File.WriteAllText(FilePath, JsonSerializer.Serialize(Data, ProjectBase.JsonOptions));
                 }
             }
         }

@@ -1,8 +1,9 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Runtime.Serialization;
-using System.Runtime.Serialization.Json;
+using System.Text.Json;
+using System.Text.Json.Serialization;
+using Assets.Scripts.Entities.Project;
 using UnityEngine;
 
 namespace Assets.Scripts.Containers
@@ -24,7 +25,7 @@ namespace Assets.Scripts.Containers
         public string ParentID;
         public TargetPlatformData Data;
 
-        [IgnoreDataMember]
+        [JsonIgnore]
         public TargetPlatformContainer Parent;
 
         static List<TargetPlatformContainer> all;
@@ -41,10 +42,8 @@ namespace Assets.Scripts.Containers
         {
             if (all == null)
             {
-                using (var stream = File.OpenRead(Path.Combine(Application.streamingAssetsPath, "TargetPlatforms.json")))
-                {
-                    all = (List<TargetPlatformContainer>)new DataContractJsonSerializer(typeof(List<TargetPlatformContainer>)).ReadObject(stream);
-                }
+                all = JsonSerializer.Deserialize<List<TargetPlatformContainer>>(
+                    File.ReadAllText(Path.Combine(Application.streamingAssetsPath, "TargetPlatforms.json")), ProjectBase.JsonOptions);
                 foreach (TargetPlatformContainer platform in all)
                 {
                     platform.Parent = all.FirstOrDefault(p => p.ID == platform.ParentID);

@@ -164,8 +164,8 @@ namespace Assets.Scripts.VM
                 {
                     var endTag = commandTest.IndexOf("}");
                     // The property lookup uses the original case; the variable slot name is
-                    // lowercased.
-                    var property = Properties.Get(dialogue.Substring(1, endTag - 1));
+                    // lowercased. A missing property gives null, so the name becomes a slot.
+                    var property = Properties.Get(dialogue.Substring(1, endTag - 1), null);
 
                     if (property == null) // Does variable exist?
                     {
@@ -274,9 +274,9 @@ namespace Assets.Scripts.VM
                 Functions_ByteSerialization.AddWord(output, CategoryId);
             }
 
-            // The count is written before the loop, but overrides whose variable is not found
-            // write no record, so count and records can differ.
-            Functions_ByteSerialization.AddWord(output, VariableOverrides.Count());
+            // Overrides whose variable is not found write no record, so only the others are
+            // counted.
+            Functions_ByteSerialization.AddWord(output, VariableOverrides.Count(v => VM_Variable.TryGet(v.VariableName).variable != null));
 
             foreach (var variableOverride in VariableOverrides)
             {

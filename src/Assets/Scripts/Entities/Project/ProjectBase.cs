@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
-using System.Runtime.Serialization;
-using System.Runtime.Serialization.Json;
+using System.Text.Json;
+using System.Text.Json.Serialization;
 using Assets.Scripts.Containers;
 
 namespace Assets.Scripts.Entities.Project
@@ -14,7 +14,6 @@ namespace Assets.Scripts.Entities.Project
         public string ID;
         public string File;
 
-        [IgnoreDataMember]
         BigGustave.Png png;
 
         public string FullPath => Functions.FixPath(SaveData.ProjectPath + File);
@@ -22,7 +21,7 @@ namespace Assets.Scripts.Entities.Project
         /// <summary>
         /// The file read as a PNG image, once.
         /// </summary>
-        [IgnoreDataMember]
+        [JsonIgnore]
         public BigGustave.Png AsPNG
         {
             get
@@ -40,11 +39,71 @@ namespace Assets.Scripts.Entities.Project
         }
     }
 
+    public class ProjectSound : ProjectAsset
+    {
+        public bool IsMusic;
+    }
+
+    /// <summary>
+    /// A variable of the codeblocks: byte, word, long, fraction (16.16) or string (Length
+    /// characters); an array when ArrayLength is set, a lookup table in ROM when it has Values.
+    /// </summary>
+    public class ProjectVariable
+    {
+        public string Name;
+        public string Type = "word";
+        public int ArrayLength;
+        public int Length;
+        public List<string> Values;
+    }
+
+    /// <summary>
+    /// Frames are image IDs; Palette is the palette line they are drawn with.
+    /// </summary>
+    public class ProjectAnimation
+    {
+        public string ID;
+        public List<string> Frames = new List<string>();
+        public int Speed = 1;
+        public int Palette;
+    }
+
+    public class ProjectActor
+    {
+        public string ID;
+        public string Animation;
+    }
+
+    /// <summary>
+    /// A fix-layer panel: its background image, cut into Columns data-table columns when more
+    /// than one, and the fonts its text is printed with.
+    /// </summary>
+    public class ProjectPanel
+    {
+        public string ID;
+        public ProjectAsset Background;
+        public string Font;
+        public string NumberFont;
+        public int Columns = 1;
+        public int PaletteLine;
+    }
+
     public class ProjectData
     {
         public string TargetPlatform;
+        public ProjectAsset Palette;
         public List<ProjectAsset> Fonts = new List<ProjectAsset>();
         public List<ProjectAsset> NumberFonts = new List<ProjectAsset>();
+        /// <summary>WAV files.</summary>
+        public List<ProjectSound> Sounds = new List<ProjectSound>();
+        public List<ProjectAsset> Images = new List<ProjectAsset>();
+        public List<ProjectAnimation> Animations = new List<ProjectAnimation>();
+        public List<ProjectActor> Actors = new List<ProjectActor>();
+        /// <summary>Tiled maps (.tmx).</summary>
+        public List<ProjectAsset> Maps = new List<ProjectAsset>();
+        public List<ProjectPanel> Panels = new List<ProjectPanel>();
+        public List<ProjectVariable> Variables = new List<ProjectVariable>();
+        public List<Codeblock> Codeblocks = new List<Codeblock>();
     }
 
     /// <summary>
@@ -54,21 +113,27 @@ namespace Assets.Scripts.Entities.Project
     {
         public ProjectData Data;
 
-        [IgnoreDataMember]
         public TargetPlatformContainer TargetPlatformContainer;
+
+        /// <summary>How the program's JSON files are read: fields included, enums by name.</summary>
+        public static readonly JsonSerializerOptions JsonOptions = new JsonSerializerOptions
+        {
+            IncludeFields = true,
+            PropertyNameCaseInsensitive = true,
+            ReadCommentHandling = JsonCommentHandling.Skip,
+            AllowTrailingCommas = true,
+            WriteIndented = true,
+            Converters = { new JsonStringEnumConverter() }
+        };
 
         public static ProjectBase Load(string file)
         {
             ProjectData data;
             try
             {
-                using (var stream = System.IO.File.OpenRead(file))
-                {
-                    data = (ProjectData)new DataContractJsonSerializer(typeof(ProjectData),
-                        new DataContractJsonSerializerSettings { UseSimpleDictionaryFormat = true }).ReadObject(stream);
-                }
+                data = JsonSerializer.Deserialize<ProjectData>(System.IO.File.ReadAllText(file), JsonOptions);
             }
-            catch (SerializationException e)
+            catch (JsonException e)
             {
                 throw new SimpleException($"The project file {Path.GetFileName(file)} could not be read: {e.Message}");
             }
