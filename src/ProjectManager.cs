@@ -2,6 +2,7 @@ using System.IO;
 using Assets.Scripts.Compiler;
 using Assets.Scripts.Containers;
 using Assets.Scripts.Entities.Project;
+using Assets.Scripts.Export;
 
 public static class ProjectManager
 {
@@ -38,6 +39,8 @@ public static class ProjectManager
             project.Data.Fonts.ForEach(font => manager.FontDictionary[font.ID] = font);
             manager.NumberFontDictionary.Clear();
             project.Data.NumberFonts.ForEach(font => manager.NumberFontDictionary[font.ID] = font);
+            manager.SoundDictionary.Clear();
+            project.Data.Sounds.ForEach(sound => manager.SoundDictionary[sound.ID.TrimToLowerInvariant()] = GameSound.Load(sound));
 
             TargetPlatformContainer root = project.TargetPlatformContainer;
             while (root.Parent != null)
@@ -54,8 +57,11 @@ public static class ProjectManager
         }
     }
 
+    /// <summary>
+    /// A cue sheet of one data track: the ISO of the same name, in 2048-byte sectors.
+    /// </summary>
     public static void GenerateCUE(string path)
     {
-        throw new System.NotImplementedException("issue 7: Neo Geo output");
+        File.WriteAllText(path, $"FILE \"{Path.GetFileNameWithoutExtension(path)}.iso\" BINARY\r\n  TRACK 01 MODE1/2048\r\n    INDEX 01 00:00:00\r\n");
     }
 }
