@@ -104,9 +104,9 @@ namespace Assets.Scripts.Compiler
                 LookupTableData lup = new LookupTableData { Start = VROM.Count / 256 };
                 LookupTable.Add(lup);
                 VROM.AddRange(bytes);
-                // End is the index of the last 256-byte block minus one more; a single 256-byte
-                // sample at block 4 gives Start 4, End 3.
-                lup.End = (VROM.Count / 256) - 2;
+                // End is the index of the last 256-byte block; a single 256-byte sample at block 4
+                // gives Start 4, End 4.
+                lup.End = (VROM.Count / 256) - 1;
 
                 // ADPCM-B entries take a second table slot carrying the playback rate and fade
                 // time, so each music sample uses two channel indices.
@@ -475,7 +475,7 @@ namespace Assets.Scripts.Compiler
             List<List<int>> my = new List<List<int>>();
             for (int l = 0; l < columns; l++)
                 for (int y = 0; y < height; y += 8)
-                    for (int x = 0; x < width; x += 8)
+                    for (int x = 0; x < widthOff; x += 8)
                     {
                         int maxColor;
                         my.Add(GetFixPattern(bm, paletteDictionary, x + (l * widthOff), y, out maxColor));
@@ -575,7 +575,7 @@ namespace Assets.Scripts.Compiler
 
         internal static string FormatCRC(string path)
         {
-            return Functions_ByteSerialization.CountCrc(File.ReadAllBytes(path)).ToString("x");
+            return Functions_ByteSerialization.CountCrc(File.ReadAllBytes(path)).ToString("x8");
         }
 
         internal static string FormatSHA(string path)
