@@ -47,7 +47,42 @@ public static class Scene
         overlayManager.PromptGameObject = prompt;
         overlayManager.PromptInput = prompt.AddComponent<TMP_InputField>();
         overlay.SetActive(false);
+
+        var soundTest = new GameObject("SoundTest");
+        SoundTestManager soundTestManager = soundTest.AddComponent<SoundTestManager>();
+        soundTestManager.Title = Child(soundTest, "Title").AddComponent<TextMeshProUGUI>();
+        soundTestManager.AudioSource = soundTest.AddComponent<AudioSource>();
+        GameObject keyboard = Child(soundTest, "Keyboard");
+        for (int octave = 1; octave <= 2; octave++)
+            for (int note = 0; note < 12; note++)
+            {
+                GameObject key = Child(keyboard, NoteNames[note] + octave);
+                key.AddComponent<Button>();
+                SoundTrigger trigger = key.AddComponent<SoundTrigger>();
+                trigger.NoteName = key.name;
+                trigger.Period = OctaveOnePeriods[note] >> (octave - 1);
+            }
+        soundTest.SetActive(false);
+
+        var conditions = new GameObject("AdvancedConditions");
+        conditions.AddComponent<LayoutGroup>();
+        conditions.AddComponent<AutofixLayout>();
+        AdvancedConditionManager conditionManager = conditions.AddComponent<AdvancedConditionManager>();
+        conditionManager.ModalWindowManager = ModalWindow(conditions);
+        GameObject list = Child(conditions, "ConditionList");
+        list.AddComponent<LayoutGroup>();
+        list.AddComponent<AutofixLayout>();
+        conditionManager.ConditionListRoot = list.transform;
+        GameObject template = Child(conditions, "ConditionTemplate");
+        conditionManager.ConditionTemplate = template.AddComponent<ConditionTemplate>();
+        conditionManager.ConditionTemplate.DeleteButton = Child(template, "Delete").AddComponent<Button>();
+        template.SetActive(false);
     }
+
+    static readonly string[] NoteNames = { "C-", "C#", "D-", "D#", "E-", "F-", "F#", "G-", "G#", "A-", "A#", "B-" };
+
+    /// <summary>The Amiga's note periods of its first octave; each octave above halves them.</summary>
+    static readonly int[] OctaveOnePeriods = { 856, 808, 762, 720, 678, 640, 604, 570, 538, 508, 480, 453 };
 
     public static GameObject Child(GameObject parent, string name)
     {

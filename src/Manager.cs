@@ -15,6 +15,8 @@ public class Manager : Singleton<Manager>
     public Dictionary<string, ProjectAsset> FontDictionary = new Dictionary<string, ProjectAsset>();
     public Dictionary<string, ProjectAsset> NumberFontDictionary = new Dictionary<string, ProjectAsset>();
     public Dictionary<string, GameSound> SoundDictionary = new Dictionary<string, GameSound>();
+    /// <summary>The editor's view of each codeblock command, in the codeblocks' order.</summary>
+    public List<CodeblockCommandViewModel> CommandViewModels = new List<CodeblockCommandViewModel>();
 
     /// <summary>
     /// Builds the open project for its target platform; a failure is shown to the user.

@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using Assets.Scripts.Compiler;
 using Assets.Scripts.Containers;
 using Assets.Scripts.Entities.Project;
@@ -42,6 +43,8 @@ public static class ProjectManager
             manager.SoundDictionary.Clear();
             project.Data.Sounds.ForEach(sound => manager.SoundDictionary[sound.ID.TrimToLowerInvariant()] = GameSound.Load(sound));
 
+            manager.CommandViewModels = project.Data.Codeblocks.SelectMany(c => c.Commands).Select(c => new CodeblockCommandViewModel(c)).ToList();
+
             TargetPlatformContainer root = project.TargetPlatformContainer;
             while (root.Parent != null)
             {
@@ -55,6 +58,14 @@ public static class ProjectManager
             Manager.ShowError("Could not open the project", e);
             return false;
         }
+    }
+
+    /// <summary>
+    /// Writes the open project back to its file.
+    /// </summary>
+    public static void Save()
+    {
+        File.WriteAllText(SaveData.ProjectFile, System.Text.Json.JsonSerializer.Serialize(Manager.Instance.ProjectBase.Data, ProjectBase.JsonOptions));
     }
 
     /// <summary>

@@ -34,8 +34,9 @@ public class SoundTestManager : Singleton<SoundTestManager>
         gameObject.SetActive(true);
         if (vm != null)
         {
-            // With a view model, the first play uses the note currently bound to the binding.
-            PlaySound(null, LastSound, vm, vm.GetValue(binding));
+            // With a view model, the first play uses the note currently bound to the binding and
+            // writes the same note back.
+            PlaySound(vm.GetValue(binding), LastSound, vm, vm.GetValue(binding));
         }
         else
         {

@@ -1,5 +1,11 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Text.Json;
+using Assets.Scripts.Compiler;
+using Assets.Scripts.Entities;
+using Assets.Scripts.Entities.Project;
 using UnityEngine;
 using Xunit;
 
@@ -56,4 +62,58 @@ static class TestScene
     }
 
     public static void RunFrames() => Scene.RunFrames();
+
+    /// <summary>
+    /// Writes a project of the example's assets with these JSON members and opens it.
+    /// </summary>
+    public static string Project(string members, string platform = "neogeo")
+    {
+        string file = Path.Combine(CopyOfExample(), "test.json");
+        File.WriteAllText(file, $"{{ \"TargetPlatform\": \"{platform}\", \"Palette\": {{ \"File\": \"assets/palette.png\" }}, {members} }}");
+        Properties.PropertyPlatforms.Clear();
+        Open(file);
+        return file;
+    }
+
+    /// <summary>
+    /// Builds a cartridge of the example's assets with these JSON members.
+    /// </summary>
+    public static Compiler_NeoGeo Build(string members)
+    {
+        Project(members);
+        return new Compiler_NeoGeo(false, false);
+    }
+
+    public static byte[] Bank(Compiler_MegaNeo compiler, string name) => compiler.Cartridge.Banks.First(b => b.Name == name).Bytes;
+
+    public static string Hex(IEnumerable<byte> bytes) => Convert.ToHexString(bytes.ToArray());
+
+    /// <summary>
+    /// The "Codeblocks" member: "#name" starts a codeblock, any other line is a command,
+    /// "type|key=value|?left op right [Or|And]", a condition after a '?'.
+    /// </summary>
+    public static string Code(params string[] lines)
+    {
+        var blocks = new List<Codeblock>();
+        foreach (string line in lines)
+        {
+            if (line.StartsWith("#")) { blocks.Add(new Codeblock { Name = line.Substring(1) }); continue; }
+            string[] parts = line.Split('|');
+            var command = new CodeblockCommand { Type = parts[0] };
+            foreach (string part in parts.Skip(1))
+            {
+                string[] c = part.TrimStart('?').Split(' ');
+                if (part.StartsWith("?"))
+                {
+                    command.Conditions.Add(new CodeblockCommandCondition { LeftSide = c[0], Comparison = c[1], RightSide = c[2], ComparisonNext = c.Length > 3 ? Enum.Parse<Scorpion.Entities.ComparisonNext>(c[3]) : 0 });
+                }
+                else
+                {
+                    command.Parameters[part.Substring(0, part.IndexOf('='))] = part.Substring(part.IndexOf('=') + 1);
+                }
+            }
+            blocks.Last().Commands.Add(command);
+        }
+        return "\"Codeblocks\": " + JsonSerializer.Serialize(blocks, ProjectBase.JsonOptions);
+    }
 }

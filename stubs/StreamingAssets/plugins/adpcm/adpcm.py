@@ -1,7 +1,7 @@
 # Small working replacement for the YM2610 ADPCM encoders the compiler launches (the original
 # tools can't be had here). Shared by adpcma_32.exe and ADPCMb_Encode.exe: reads a PCM WAV file and
 # writes the encoded sample as <input name>.pcm beside it, two 4-bit codes a byte, high nibble
-# first. Each code is chosen as the one whose decoded value comes closest to the input.
+# first. Each code is the one whose decoded value comes closest to the input.
 import os
 import wave
 
@@ -39,33 +39,36 @@ def resample(samples, rate, target):
     return out
 
 
-def a_delta(step, code):
-    delta = (2 * (code & 7) + 1) * A_STEPS[step] >> 3
-    return -delta if code & 8 else delta
+def choose(acc, target, step, low, high):
+    """The code whose decoded value, (2n+1)*step/8 away in the sign's direction, comes closest."""
+    diff = target - acc
+    n = max(0, min(7, round((abs(diff) * 8 / step - 1) / 2)))
+    sign = 8 if diff < 0 else 0
+    while n > 0 and not low <= acc + delta(step, n | sign) <= high:
+        n -= 1
+    return n | sign
+
+
+def delta(step, code):
+    d = (2 * (code & 7) + 1) * step >> 3
+    return -d if code & 8 else d
 
 
 def encode_a(samples):
-    acc, step, codes = 0, 0, []
+    acc, index, codes = 0, 0, []
     for s in samples:
-        target = s >> 4
-        code = min(range(16), key=lambda c: abs(max(-2048, min(2047, acc + a_delta(step, c))) - target)
-                   if -2048 <= acc + a_delta(step, c) <= 2047 else 1 << 20)
-        acc += a_delta(step, code)
-        step = max(0, min(48, step + A_INDEX[code & 7]))
+        code = choose(acc, s >> 4, A_STEPS[index], -2048, 2047)
+        acc += delta(A_STEPS[index], code)
+        index = max(0, min(48, index + A_INDEX[code & 7]))
         codes.append(code)
     return codes
-
-
-def b_delta(step, code):
-    delta = (2 * (code & 7) + 1) * step >> 3
-    return -delta if code & 8 else delta
 
 
 def encode_b(samples):
     acc, step, codes = 0, 127, []
     for target in samples:
-        code = min(range(16), key=lambda c: abs(max(-32768, min(32767, acc + b_delta(step, c))) - target))
-        acc = max(-32768, min(32767, acc + b_delta(step, code)))
+        code = choose(acc, target, step, -32768, 32767)
+        acc = max(-32768, min(32767, acc + delta(step, code)))
         step = max(127, min(24576, step * B_SCALE[code & 7] >> 6))
         codes.append(code)
     return codes

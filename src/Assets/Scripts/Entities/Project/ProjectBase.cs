@@ -16,6 +16,7 @@ namespace Assets.Scripts.Entities.Project
 
         BigGustave.Png png;
 
+        [JsonIgnore]
         public string FullPath => Functions.FixPath(SaveData.ProjectPath + File);
 
         /// <summary>
