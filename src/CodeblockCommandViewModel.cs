@@ -40,6 +40,6 @@ public class CodeblockCommandViewModel : IViewModel, IConditionalViewModel
     {
         string parameters = string.Join(" ", Command.Parameters.Select(p => $"{p.Key}={p.Value}"));
         string conditions = string.Concat(Command.FilteredConditions());
-        Text = $"{Command.Type} {parameters}{(conditions.Length > 0 ? " if " + conditions : "")}".Trim();
+        Text = string.Join(" ", new[] { Command.Type, parameters, conditions.Length > 0 ? "if " + conditions.Trim() : "" }.Where(part => part.Length > 0));
     }
 }
