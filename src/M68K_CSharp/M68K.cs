@@ -40,14 +40,8 @@ namespace M68K_CSharp
     public enum ConditionCodes
     {
         True = 0x0,
-        Higher = 0x2,
-        LowerOrSame = 0x3,
-        CarryClear = 0x4,
-        CarrySet = 0x5,
         NotEqual = 0x6,
         Equal = 0x7,
-        Plus = 0xA,
-        Minus = 0xB,
         GreaterOrEqual = 0xC,
         LessThan = 0xD,
         GreaterThan = 0xE,

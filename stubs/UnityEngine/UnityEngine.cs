@@ -114,6 +114,7 @@ namespace UnityEngine
             {
                 Component copy = (Component)c.CloneShallow();
                 copy.gameObject = clone;
+                if (copy is MonoBehaviour behaviour) { behaviour.started = false; }
                 clone.components.Add(copy);
                 map[c] = copy;
             }
@@ -138,7 +139,6 @@ namespace UnityEngine
         readonly List<Transform> children = new List<Transform>();
         public Transform parent { get; private set; }
         public int childCount => children.Count;
-        public Transform GetChild(int index) => children[index];
 
         public void SetParent(Transform newParent)
         {
@@ -195,7 +195,6 @@ namespace UnityEngine
         internal static readonly List<GameObject> objects = new List<GameObject>();
         internal static readonly List<Coroutine> coroutines = new List<Coroutine>();
 
-        public static int frameCount { get; private set; }
         public static bool HasCoroutines => coroutines.Count > 0;
 
         /// <summary>Start (once) and Update on every active behaviour, then one step of each coroutine.</summary>
@@ -209,10 +208,9 @@ namespace UnityEngine
             }
             foreach (Coroutine c in coroutines.ToList())
             {
-                if (!c.owner.gameObject.activeInHierarchy || !c.routine.MoveNext()) { coroutines.Remove(c); }
+                if (!c.owner || !c.owner.gameObject.activeInHierarchy || !c.routine.MoveNext()) { coroutines.Remove(c); }
             }
             Input.keysDown.Clear();
-            frameCount++;
         }
 
         internal static void Added(Component c)
@@ -251,7 +249,7 @@ namespace UnityEngine
         }
     }
 
-    public enum KeyCode { None, Escape, Return, Space }
+    public enum KeyCode { Escape }
 
     public static class Input
     {

@@ -103,7 +103,7 @@ public class ProjectTests
     }
 
     [Fact]
-    public void ErrorBitmapHasOneBitPerPixelMostSignificantFirst()
+    public void ResourcesGiveTemplatesAndTheErrorBitmap()
     {
         TestScene.Ensure();
         var builder = BigGustave.PngBuilder.Create(256, 56, false);
@@ -112,6 +112,11 @@ public class ProjectTests
         builder.SetPixel(254, 0, 0, 10, 0);
         builder.SetPixel(255, 0, 0, 15, 15);
         ResourceManager resources = ResourceManager.Instance;
+        using (var background = resources.TilesetTemplateBG)
+        using (var big = resources.BigTemplateTemplateBG)
+        {
+            Assert.Equal((16, 32), (background.Width, big.Width));
+        }
         TextAsset font = resources.errorFont;
         resources.errorFont = new TextAsset(builder.Save());
         try

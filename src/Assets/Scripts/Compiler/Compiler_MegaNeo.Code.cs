@@ -40,12 +40,16 @@ namespace Assets.Scripts.Compiler
                     throw new SimpleException($"The variable '{declaration.Name}' is declared twice");
                 }
                 string type = declaration.Type.TrimToLowerInvariant();
+                if (!Enum.TryParse(type == "string" ? "byte" : type, true, out ExpansionModes mode))
+                {
+                    throw new SimpleException($"The variable '{declaration.Name}' has an unknown type '{declaration.Type}'");
+                }
                 var variable = new VM_Variable
                 {
                     Declaration = declaration,
                     IsString = type == "string",
                     IsLookupTable = declaration.Values != null && declaration.Values.Count > 0,
-                    ExpansionMode = type == "string" ? ExpansionModes.Byte : Functions.ToEnum<ExpansionModes>(type)
+                    ExpansionMode = mode
                 };
                 // Every element starts on a word; a string holds its characters and a 0.
                 variable.Stride = variable.IsString ? (declaration.Length + 2) / 2 * 2 : variable.M68KSize == M68K_CSharp.Sizes.L ? 4 : 2;
@@ -77,9 +81,11 @@ namespace Assets.Scripts.Compiler
                 throw new SimpleException($"'{value}' is not a number, in the lookup table '{variable.Declaration.Name}'");
             }
             int v = (int)(variable.ExpansionMode == ExpansionModes.Fraction ? number * 65536 : number);
-            for (int i = 0; i < bytes.Length && i < (variable.ExpansionMode == ExpansionModes.Byte ? 1 : bytes.Length); i++)
+            // A byte stands in the first byte of its word, as MOVE.B reads it.
+            int width = variable.ExpansionMode == ExpansionModes.Byte ? 1 : bytes.Length;
+            for (int i = 0; i < width; i++)
             {
-                bytes[i] = (byte)(v >> (8 * ((variable.ExpansionMode == ExpansionModes.Byte ? 1 : bytes.Length) - 1 - i)));
+                bytes[i] = (byte)(v >> (8 * (width - 1 - i)));
             }
             return bytes;
         }
