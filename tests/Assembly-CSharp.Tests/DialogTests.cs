@@ -57,8 +57,12 @@ public class DialogTests
         Input.PressKey(KeyCode.Escape);
         PlayerLoop.RunFrame();
         Assert.True(overlay.gameObject.activeSelf);
+        LayoutGroup layout = AdvancedConditionManager.Instance.ConditionListRoot.GetComponent<LayoutGroup>();
+        int rebuilds = layout.rebuildCount;
         overlay.Confirm("Done", "Finished", null, true, false);
         RunFrames();
+        // The window's layout pass refreshes every layout once a frame for five frames.
+        Assert.Equal(rebuilds + 5, layout.rebuildCount);
         Assert.Equal((true, false), (overlay.ModalWindowManager.confirmButton.gameObject.activeSelf, overlay.ModalWindowManager.cancelButton.gameObject.activeSelf));
         Input.PressKey(KeyCode.Escape);
         PlayerLoop.RunFrame();
