@@ -49,15 +49,13 @@ namespace Assets.Scripts.Compiler
         /// <summary>Writes a big-endian word at the offset.</summary>
         internal void PatchRom_W(List<byte> rom, short value, int offset)
         {
-            rom[offset] = (byte)(value >> 8);
-            rom[offset + 1] = (byte)value;
+            ((BlitzTool.BlitzWord)value).ToByteArray(rom, offset);
         }
 
         /// <summary>Writes a big-endian long at the offset.</summary>
         internal void PatchRom_L(List<byte> rom, int value, int offset)
         {
-            PatchRom_W(rom, (short)(value >> 16), offset);
-            PatchRom_W(rom, (short)value, offset + 2);
+            ((BlitzTool.BlitzLong)value).ToByteArray(rom, offset);
         }
 
         internal void SetFakeAllocmem(List<byte> rom, int size)
@@ -158,7 +156,8 @@ namespace Assets.Scripts.Compiler
             foreach (int redirect in Redirects)
             {
                 int offset = code.Address - romBase + redirect;
-                int value = (rom[offset] << 24) | (rom[offset + 1] << 16) | (rom[offset + 2] << 8) | rom[offset + 3];
+                var value = new BlitzTool.BlitzLong();
+                value.FromByteArray(rom, offset);
                 PatchRom_L(rom, value + code.Address, offset);
             }
         }
