@@ -83,6 +83,44 @@ public class GraphicsTests
     }
 
     [Fact]
+    public void OnlyATrueForegroundPropertyMakesAForegroundLayer()
+    {
+        string level = System.IO.File.ReadAllText(System.IO.Path.Combine(ExampleFolder, "assets/level1.tmx"));
+        string Blocks(string map)
+        {
+            // In the temporary folder, two levels above the project's folder.
+            string file = System.Guid.NewGuid() + ".tmx";
+            System.IO.File.WriteAllText(System.IO.Path.Combine(System.IO.Path.GetTempPath(), file), map.Replace("tiles.tsx", System.IO.Path.Combine(ExampleFolder, "assets/tiles.tsx")));
+            Compiler_NeoGeo compiler = Build($"\"Maps\": [ {{ \"File\": \"../../{file}\" }} ]");
+            return Hex(Bank(compiler, "MP")) + Hex(Bank(compiler, "BI")) + compiler.SpriteTiles.Count;
+        }
+
+        string background = Blocks(level.Replace("<property name=\"foreground\" type=\"bool\" value=\"true\"/>", ""));
+        Assert.Equal(background, Blocks(level.Replace("value=\"true\"", "value=\"false\"")));
+        Assert.NotEqual(background, Blocks(level));
+    }
+
+    [Fact]
+    public void AnimationFramesTakeTheColoursOfTheirOwnPaletteLine()
+    {
+        // Line 1 holds line 0's colours 1 and 2 the other way round; the frame's top row uses both.
+        var white = new BigGustave.Pixel(255, 255, 255);
+        var black = new BigGustave.Pixel(0, 0, 0);
+        string folder = System.IO.Directory.CreateTempSubdirectory().FullName, relative = "../../" + System.IO.Path.GetFileName(folder);
+        var palette = BigGustave.PngBuilder.Create(16, 2, false).SetPixel(white, 1, 0).SetPixel(black, 2, 0).SetPixel(black, 1, 1).SetPixel(white, 2, 1);
+        System.IO.File.WriteAllBytes(System.IO.Path.Combine(folder, "palette.png"), palette.Save());
+        var frame = BigGustave.PngBuilder.Create(16, 16, true);
+        for (int x = 0; x < 16; x++) { frame.SetPixel(x < 8 ? white : black, x, 0); }
+        System.IO.File.WriteAllBytes(System.IO.Path.Combine(folder, "frame.png"), frame.Save());
+
+        Compiler_NeoGeo compiler = Build($"\"Palette\": {{ \"File\": \"{relative}/palette.png\" }}, \"Images\": [ {{ \"ID\": \"frame\", \"File\": \"{relative}/frame.png\" }} ], " +
+            "\"Animations\": [ { \"ID\": \"walk\", \"Frames\": [ \"frame\" ], \"Palette\": 1 } ]");
+        byte[] frames = Bank(compiler, "AF");
+        Assert.Equal(0x100, Word(frames, 5));
+        Assert.Equal(Enumerable.Repeat(2, 8).Concat(Enumerable.Repeat(1, 8)), compiler.SpriteTiles[(ushort)Word(frames, 4)].Take(16).Select(i => i & 15));
+    }
+
+    [Fact]
     public void TheExampleFillsEveryGraphicsBank()
     {
         Open(System.IO.Path.Combine(CopyOfExample(), "game.json"));

@@ -11,14 +11,13 @@ namespace Scorpion.Export
     public class GameActor
     {
         /// <summary>
-        /// "AC": per actor the index of its animation (word, -1 for none). Only the IDs listed are
-        /// exported; null exports every actor.
+        /// "AC": per actor the index of its animation (word, -1 for none).
         /// </summary>
         public static CartridgeBank ExportAll(Compiler_NeoGeo compiler, IEnumerable<string> ids)
         {
             List<ProjectAnimation> animations = Manager.Instance.ProjectBase.Data.Animations;
             var bytes = new List<byte>();
-            foreach (ProjectActor actor in GameAnimation.Select(Manager.Instance.ProjectBase.Data.Actors, a => a.ID, ids))
+            foreach (ProjectActor actor in Manager.Instance.ProjectBase.Data.Actors)
             {
                 Functions_ByteSerialization.AddWord(bytes, animations.FindIndex(a => a.ID == actor.Animation));
             }
@@ -28,11 +27,6 @@ namespace Scorpion.Export
 
     public class GameAnimation
     {
-        internal static IEnumerable<T> Select<T>(List<T> all, System.Func<T, string> id, IEnumerable<string> ids)
-        {
-            return ids == null ? all : all.Where(item => ids.Contains(id(item)));
-        }
-
         /// <summary>
         /// "AN": per animation the index of its first frame in "AF", its frame count and its speed
         /// (words).
@@ -41,7 +35,7 @@ namespace Scorpion.Export
         {
             var bytes = new List<byte>();
             int frame = 0;
-            foreach (ProjectAnimation animation in Select(Manager.Instance.ProjectBase.Data.Animations, a => a.ID, ids))
+            foreach (ProjectAnimation animation in Manager.Instance.ProjectBase.Data.Animations)
             {
                 Functions_ByteSerialization.AddWord(bytes, frame);
                 Functions_ByteSerialization.AddWord(bytes, animation.Frames.Count);
@@ -56,15 +50,16 @@ namespace Scorpion.Export
     {
         /// <summary>
         /// "AF": per frame of each animation its sprite count, subframe index, width and height in
-        /// 16x16 sprites (words), then each sprite (long, as RequestSprite gives it), row by row.
+        /// 16x16 sprites (words), then each sprite (long, as RequestSprite gives it), row by row;
+        /// its pixels are looked up in the animation's own palette line.
         /// </summary>
         public static CartridgeBank ExportAll(Compiler_NeoGeo compiler, IEnumerable<string> ids)
         {
-            PaletteDictionary palette = Functions_Drawing.GetPaletteDict(compiler.ProjectPalette, GraphicModes.BP8, false);
             List<ProjectAsset> images = Manager.Instance.ProjectBase.Data.Images;
             var bytes = new List<byte>();
-            foreach (ProjectAnimation animation in GameAnimation.Select(Manager.Instance.ProjectBase.Data.Animations, a => a.ID, ids))
+            foreach (ProjectAnimation animation in Manager.Instance.ProjectBase.Data.Animations)
             {
+                var palette = new PaletteDictionary(compiler.ProjectPalette, false, animation.Palette);
                 foreach (string frame in animation.Frames)
                 {
                     ProjectAsset asset = images.FirstOrDefault(i => i.ID == frame) ?? throw new SimpleException($"Unknown image '{frame}' in animation '{animation.ID}'");

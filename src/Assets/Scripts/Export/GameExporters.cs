@@ -88,16 +88,14 @@ namespace Assets.Scripts.Export.GameImage
     public class GameImage
     {
         /// <summary>
-        /// "BI": per block its sprite as a long (tile word, then attribute word), or only the tile
-        /// word when longEntries is not set.
+        /// "BI": per block its sprite as a long (tile word, then attribute word).
         /// </summary>
         public static CartridgeBank ExportAll(Compiler_NeoGeo compiler, bool longEntries)
         {
             var bytes = new List<byte>();
             foreach (MapBlock block in compiler.Blocks)
             {
-                if (longEntries) { Functions_ByteSerialization.AddLong(bytes, block.Sprite); }
-                else { Functions_ByteSerialization.AddWord(bytes, block.Sprite >> 16); }
+                Functions_ByteSerialization.AddLong(bytes, block.Sprite);
             }
             return compiler.Cartridge.AddBank("BI", 0, bytes.ToArray(), CrunchMode.NoCrunch, "Block images");
         }

@@ -20,7 +20,7 @@ namespace Scorpion.Import.Tiled
     public class TiledLayer
     {
         public string Name;
-        /// <summary>Set by a "foreground" property: its tiles are drawn in front.</summary>
+        /// <summary>Set by a "foreground" property whose value is true: its tiles are drawn in front.</summary>
         public bool Foreground;
         public int[] Gids;
     }
@@ -88,7 +88,7 @@ namespace Scorpion.Import.Tiled
                 tiled.Layers.Add(new TiledLayer
                 {
                     Name = (string)layer.Attribute("name"),
-                    Foreground = Properties(layer).ContainsKey("foreground"),
+                    Foreground = string.Equals(Properties(layer).GetValueOrDefault("foreground"), "true", System.StringComparison.OrdinalIgnoreCase),
                     Gids = data.Value.Split(',').Select(g => (int)(uint.Parse(g.Trim()) & GidMask)).ToArray()
                 });
             }
