@@ -35,11 +35,15 @@ public class SoundTests
         adpcm.VROM.AddRange(new byte[(1 << 20) - 256 - adpcm.VROM.Count]);
         adpcm.RequestSample(false, "late", Wav(18518, 600), 18518);
         Assert.Equal((1 << 20) + 512, adpcm.VROM.Count);
+        // One that ends on the next boundary stays before it.
+        adpcm.VROM.AddRange(new byte[(2 << 20) - 512 - adpcm.VROM.Count]);
+        adpcm.RequestSample(false, "edge", Wav(18518, 600), 18518);
+        Assert.Equal(2 << 20, adpcm.VROM.Count);
 
-        Assert.Equal(new[] { (0, 1), (2, 2), (22050 * 65535 / 55555, 65488), (4096, 4097) }, adpcm.LookupTable.Select(l => (l.Start, l.End)));
+        Assert.Equal(new[] { (0, 1), (2, 2), (22050 * 65535 / 55555, 65488), (4096, 4097), (8190, 8191) }, adpcm.LookupTable.Select(l => (l.Start, l.End)));
         var table = new List<byte>();
         adpcm.ExportLookupTable(table);
-        Assert.Equal("04" + "00000100" + "02000200" + "9B65D0FF" + "00100110", Hex(table));
+        Assert.Equal("05" + "00000100" + "02000200" + "9B65D0FF" + "00100110" + "FE1FFF1F", Hex(table));
 
         var error = Assert.Throws<SimpleException>(() => adpcm.RequestSample(false, "long", Wav(1000, 115000), 1000));
         Assert.Contains("long", error.Message);

@@ -95,7 +95,7 @@ namespace Assets.Scripts.Compiler
                     }
 
                     // ensure that samples don't cross the 1mb boundary
-                    while ((VROM.Count >> 20) != ((VROM.Count + count) >> 20))
+                    while ((VROM.Count >> 20) != ((VROM.Count + count - 1) >> 20))
                     {
                         VROM.Add(0);
                     }

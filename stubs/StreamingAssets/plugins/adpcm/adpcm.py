@@ -40,12 +40,16 @@ def resample(samples, rate, target):
 
 
 def choose(acc, target, step, low, high):
-    """The code whose decoded value, (2n+1)*step/8 away in the sign's direction, comes closest."""
+    """The code whose decoded value, (2n+1)*step/8 away in the sign's direction, comes closest
+    while keeping the accumulator within low..high; where even the smallest code that way leaves
+    it, the smallest code the other way."""
     diff = target - acc
     n = max(0, min(7, round((abs(diff) * 8 / step - 1) / 2)))
     sign = 8 if diff < 0 else 0
     while n > 0 and not low <= acc + delta(step, n | sign) <= high:
         n -= 1
+    if not low <= acc + delta(step, n | sign) <= high:
+        sign ^= 8
     return n | sign
 
 
