@@ -41,7 +41,7 @@ static class TestScene
     /// </summary>
     public static string CopyOfExample()
     {
-        string target = Path.Combine(Path.GetTempPath(), "scorpion-test-" + Guid.NewGuid().ToString("N"), "example");
+        string target = Path.Combine(Path.GetTempPath(), "neogeo-test-" + Guid.NewGuid().ToString("N"), "example");
         foreach (string file in Directory.GetFiles(ExampleFolder, "*", SearchOption.AllDirectories))
         {
             string relative = Path.GetRelativePath(ExampleFolder, file);
