@@ -29,8 +29,8 @@ public class Properties {
                 string platform = line.Substring(1, endIndex - 1);
                 if (!PropertyPlatforms.ContainsKey(platform)) {
                     PropertyPlatforms[platform] = new PropertiesPlatform();
-                    currentPropertiesPlatform = PropertyPlatforms[platform];
                 }
+                currentPropertiesPlatform = PropertyPlatforms[platform];
             } else if (currentPropertiesPlatform != null) {
                 // The line is split at the first '=', so "a=b=c" gives key "a" and value "b=c".
                 // Lines without '=', blank ones included, are skipped. Nothing is trimmed.

@@ -269,14 +269,14 @@ namespace Assets.Scripts.Compiler
 
             foreach (List<int> tile in SpriteTiles) 
             { 
-                // A null padding tile is written as 64 bytes of 0 into c1 and 64 bytes of 1 into
+                // A null padding tile is written blank, as 64 bytes of 0 into c1 and 64 into
                 // c2.
                 if(tile == null)
                 {
                     for(int j = 0; j < 64; j++)
                     {
                         spriteTileBytes[0].Add(0);
-                        spriteTileBytes[1].Add(1);
+                        spriteTileBytes[1].Add(0);
                     }
                 }
                 else

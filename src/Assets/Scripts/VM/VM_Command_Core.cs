@@ -40,12 +40,12 @@ namespace Assets.Scripts.VM
         }
 
         /// <summary>
-        /// Loads the PC-relative address just after this instruction into A2 and then jumps through
-        /// the core jump table of 4-byte entries at A2.
+        /// Loads the PC-relative address just after this instruction into A0 and then jumps through
+        /// the core jump table of 4-byte entries at A2, which the runtime holds.
         /// </summary>
         public static void AddJump(List<byte> output, CoreTypes coretype)
         {
-            Functions_ByteSerialization.AddByte(output, 0x41); // LEA $XXXXXXXX, a2
+            Functions_ByteSerialization.AddByte(output, 0x41); // LEA 6(PC), a0
             Functions_ByteSerialization.AddByte(output, 0xFA);
             Functions_ByteSerialization.AddByte(output, 0x00);
             Functions_ByteSerialization.AddByte(output, 0x06);

@@ -52,8 +52,8 @@ namespace Assets.Scripts.VM
                 output.AddRange(M68K.MOVE(Sizes.L, AddressRegisters.A1, 44, DataRegisters.D0));
                 // The stack pointer at A1+44 is compared with the value at A1+48.
                 output.AddRange(M68K.CMP(Sizes.L, AddressRegisters.A1, 48, DataRegisters.D0));
-                // The branch skips the 2-byte RTS and the 4-byte SUBQ, landing on the load from
-                // A1+44 after the pointer has not been decremented.
+                // The 4-byte branch skips the 2-byte RTS, landing on the SUBQ that pops the
+                // pointer.
                 output.AddRange(M68K.B(ConditionCodes.GreaterThan, 6, false));
             }
             
