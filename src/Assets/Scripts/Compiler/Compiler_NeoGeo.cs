@@ -322,7 +322,7 @@ namespace Assets.Scripts.Compiler
                     cdBytes.Add(spriteTileBytes[1][i]);
                 }
 
-                PushRom($"SCORPION.SPR", 0, "load16_byte", cdBytes, 0);
+                PushRom("SCORPION.SPR", 0, "load16_byte", cdBytes, 0);
             }
             else
             {
@@ -332,7 +332,7 @@ namespace Assets.Scripts.Compiler
                 }
             }
 
-            string z80 = $"mzs_driver.m1";
+            string z80 = "mzs_driver.m1";
             List<byte> Z80_Bytes = File.ReadAllBytes(Application.streamingAssetsPath + "/plugins/mzs/" + z80).ToList();
             DefineDataArea("audiocpu");
             // Three bytes are written between the driver and the sample table.
@@ -459,7 +459,7 @@ namespace Assets.Scripts.Compiler
 
         private static void GenerateSecurity(string title, string text)
         {
-            List<byte> b = System.Text.Encoding.ASCII.GetBytes(text.ToString()).ToList();
+            List<byte> b = System.Text.Encoding.ASCII.GetBytes(text).ToList();
             // Each CD text file ends with 0x1A.
             b.Add(0x1a);
 
@@ -472,16 +472,15 @@ namespace Assets.Scripts.Compiler
             int widthOff = width / columns;
             int height = bm.Height;
 
-            List<List<int>> my = new List<List<int>>();
+            List<List<int>> patterns = new List<List<int>>();
             for (int l = 0; l < columns; l++)
                 for (int y = 0; y < height; y += 8)
                     for (int x = 0; x < widthOff; x += 8)
                     {
-                        int maxColor;
-                        my.Add(GetFixPattern(bm, paletteDictionary, x + (l * widthOff), y, out maxColor));
+                        patterns.Add(GetFixPattern(bm, paletteDictionary, x + (l * widthOff), y, out _));
                     }
 
-            return Functions_NeoGeo.FindOrAddFixTileRange(FixTiles, my);
+            return Functions_NeoGeo.FindOrAddFixTileRange(FixTiles, patterns);
         }
 
         public int RequestFixPattern(BigGustave.Png Bitmap, PaletteDictionary palette, int x, int y, int startingPaletteLine, bool alwaysAdd = false)
@@ -580,9 +579,9 @@ namespace Assets.Scripts.Compiler
 
         internal static string FormatSHA(string path)
         {
-            using (SHA1 ha = SHA1.Create())
+            using (SHA1 sha1 = SHA1.Create())
             {
-                return BitConverter.ToString(ha.ComputeHash(File.ReadAllBytes(path))).ToLowerInvariant().Replace("-", "");
+                return BitConverter.ToString(sha1.ComputeHash(File.ReadAllBytes(path))).ToLowerInvariant().Replace("-", "");
             }
         }
 
@@ -731,7 +730,7 @@ namespace Assets.Scripts.Compiler
 
         private static List<int> ExtractSprite(PaletteDictionary basePaletteDictionary, PaletteDictionary[] subPaletteDictionaries, List<BigGustave.Png> pngs, int from, int to, List<int> tiles, List<TiledData> tileData, out int paletteLine)
         {
-            List<int> sprite = Enumerable.ToList(new int[16 * 16]);
+            List<int> sprite = new int[16 * 16].ToList();
             paletteLine = 0;
 
             for (int j = from; j < to; j++)
@@ -800,7 +799,7 @@ namespace Assets.Scripts.Compiler
             for (int n = 0; n < 2; n++)
                 for (int i = 0; i < 16 * 2; i++)
                 {
-                    arr.Add(GetFixPattern(img, paletteDict, tileSizeX * i, tileSizeY * n, out int MaxColor));
+                    arr.Add(GetFixPattern(img, paletteDict, tileSizeX * i, tileSizeY * n, out _));
                 }
             return Functions_NeoGeo.FindOrAddFixTileRange(FixTiles, arr);
         }
@@ -811,7 +810,7 @@ namespace Assets.Scripts.Compiler
             List<List<int>> arr = new List<List<int>>();
             for (int i = 0; i < 10; i++)
             {
-                arr.Add(GetFixPattern(img, paletteDict, tileSizeX * i, 0, out int MaxColor));
+                arr.Add(GetFixPattern(img, paletteDict, tileSizeX * i, 0, out _));
             }
             return Functions_NeoGeo.FindOrAddFixTileRange(FixTiles, arr);
         }
