@@ -55,7 +55,7 @@ public class SoundTestManager : Singleton<SoundTestManager>
         {
             return null;
         }
-        return Manager.Instance.SoundDictionary[id];
+        return sound;
     }
 
     /// <summary>

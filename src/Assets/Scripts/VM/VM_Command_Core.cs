@@ -19,7 +19,7 @@ namespace Assets.Scripts.VM
             CoreType = coreType;
 
             DebugInfo.AddLine(codeblockName, codeblockLine, Compiler.Compiler_Base.Instance.VM_Offset,
-                $"Core operation'{coreType.ToString()}'");
+                $"Core operation'{coreType}'");
         }
 
         public override int GetLength

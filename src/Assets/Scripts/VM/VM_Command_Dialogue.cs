@@ -74,10 +74,6 @@ namespace Assets.Scripts.VM
 
             CategoryId = categoryId;
 
-            var text = "";
-
-            var tagBuffer = "";
-
             // Each pass takes one token from the front of the input: a newline, a tag, a braced
             // name or one character.
             while (dialogue.Length > 0)
@@ -90,7 +86,6 @@ namespace Assets.Scripts.VM
                     dialogue = dialogue.Substring(Environment.NewLine.Length);
 
                     CharacterArray.Add(0x0A);
-                    tagBuffer = "";
 
                     continue;
                 }
@@ -103,7 +98,6 @@ namespace Assets.Scripts.VM
                     {
                         dialogue = dialogue.Substring(4);
                         CharacterArray.Add(0x0A);
-                        tagBuffer = "";
                         continue;
                     }
 
@@ -182,9 +176,7 @@ namespace Assets.Scripts.VM
                 }
 
                 var singleChar = dialogue.Substring(0, 1);
-                tagBuffer += singleChar;
 
-                text += singleChar;
                 // Non-ASCII characters encode to the ASCII replacement byte.
                 byte c = Encoding.ASCII.GetBytes(singleChar)[0];
 
@@ -231,9 +223,7 @@ namespace Assets.Scripts.VM
 
             Functions_ByteSerialization.AddStringEncodedLong(CharacterArray, number);
 
-            dialogue = dialogue.Substring(endOpenTag + 1);
-
-            return dialogue;
+            return dialogue.Substring(endOpenTag + 1);
         }
 
         private string AppendVariable(string dialogue)
@@ -285,31 +275,31 @@ namespace Assets.Scripts.VM
                 {
                     var blitz = new BlitzTool.VariableOverride
                     {
-                        CharOffset = (BlitzTool.BlitzWord)variableOverride.CharOffset,
-                        VariableOffset = (BlitzTool.BlitzWord)variable.MemoryOffset
+                        CharOffset = variableOverride.CharOffset,
+                        VariableOffset = variable.MemoryOffset
                     };
 
                     // String is checked before width, so a string variable is always printed as a
                     // string whatever its expansion mode.
                     if (variable.IsString)
                     {
-                        blitz.OverrideType = (BlitzTool.BlitzWord)BlitzTool.BlitzTool.PrintValueType.String;
+                        blitz.OverrideType = BlitzTool.BlitzTool.PrintValueType.String;
                     }
                     else if (variable.ExpansionMode == ExpansionModes.Byte)
                     {
-                        blitz.OverrideType = (BlitzTool.BlitzWord)BlitzTool.BlitzTool.PrintValueType.Byte;
+                        blitz.OverrideType = BlitzTool.BlitzTool.PrintValueType.Byte;
                     }
                     else if (variable.ExpansionMode == ExpansionModes.Word)
                     {
-                        blitz.OverrideType = (BlitzTool.BlitzWord)BlitzTool.BlitzTool.PrintValueType.Word;
+                        blitz.OverrideType = BlitzTool.BlitzTool.PrintValueType.Word;
                     }
                     else if (variable.ExpansionMode == ExpansionModes.Long)
                     {
-                        blitz.OverrideType = (BlitzTool.BlitzWord)BlitzTool.BlitzTool.PrintValueType.Long;
+                        blitz.OverrideType = BlitzTool.BlitzTool.PrintValueType.Long;
                     }
                     else if (variable.ExpansionMode == ExpansionModes.Fraction)
                     {
-                        blitz.OverrideType = (BlitzTool.BlitzWord)BlitzTool.BlitzTool.PrintValueType.Fraction;
+                        blitz.OverrideType = BlitzTool.BlitzTool.PrintValueType.Fraction;
                     }
                     else
                     {

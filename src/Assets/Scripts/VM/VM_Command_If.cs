@@ -68,7 +68,7 @@ namespace Assets.Scripts.VM
             StartOfCondition = Instance.VM_Offset;
             this.DebugLine = DebugLine;
 
-            this.DebugLine.Description = $"If ";
+            this.DebugLine.Description = "If ";
             foreach (var c in conditions)
             {
                 this.DebugLine.Description += c.ToString();
