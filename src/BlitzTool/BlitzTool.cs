@@ -36,10 +36,7 @@ namespace BlitzTool
         public BlitzWord VariableOffset;
         public BlitzWord OverrideType;
     }
-}
 
-namespace BlitzTool
-{
     /// <summary>
     /// The 0x1C bytes before the project's sound entries, where the runtime keeps its playing
     /// state; a build writes them zeroed.

@@ -12,6 +12,6 @@ namespace Scorpion.Import.Tiled
         public string Get(string name) => Properties.TryGetValue(name, out string value) ? value : null;
 
         /// <summary>The palette line the tile asks for.</summary>
-        public int? Palette => int.TryParse(Get("palette"), out int line) ? line : (int?)null;
+        public int? Palette => int.TryParse(Get("palette"), out int line) ? line : null;
     }
 }
